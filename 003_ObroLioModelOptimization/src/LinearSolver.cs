@@ -364,7 +364,7 @@ namespace ObroLio.ModelOptimization
 
 			// Perform a minimum ratio test to determine the minimum values to put into the basis
 			Matrix A_nonBasisvc = _Binv * _A.GetCol(initialswitchinx);
-			Matrix basisvals = _b.Copy();
+			Matrix basisvals = _xB.Copy();
 			for (int k = 0; k < basisvals.NumOfRows; k++)
 				basisvals[k] = (A_nonBasisvc[k] > 0 ? basisvals[k] / A_nonBasisvc[k] : double.MaxValue);
 
@@ -431,7 +431,7 @@ namespace ObroLio.ModelOptimization
 			{
 				_x = new double[_APhaseII.NumOfCols];
 				for (int i = 0; i < _Bcols.Count; i++)
-					_x[_Bcols[i]] = _xB[i];
+					if (_Bcols[i] < _x.Length) _x[_Bcols[i]] = _xB[i];
 			}
 			else
 			{
