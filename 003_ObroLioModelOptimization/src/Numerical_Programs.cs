@@ -77,9 +77,7 @@ namespace ObroLio.ModelOptimization
         {
             // http://www.purplemath.com/modules/specdiff2.htm
             if (p == 0.0) return new ConstantFxn(0.0);
-            // Only correct when f is null: for a nested f with p = 1 the derivative should be f',
-            // yet 1 is returned.
-            if (p == 1.0) return new ConstantFxn(1.0);
+            if (p == 1.0) return f == null ? new ConstantFxn(1.0) : f.GetDeriv();
             PowerFxn firstpart = new PowerFxn(p - 1.0, f);
             ConstantFxn secondpart = new ConstantFxn(p);
             MultiplyFxn firstretval = new MultiplyFxn(secondpart, firstpart);
@@ -139,13 +137,13 @@ namespace ObroLio.ModelOptimization
         #region ISingleVariableFunction Members
 
         /// <summary>
-        /// d/dx log_b(u) = u'/(u*ln b). The x^-1 factor is built with no inner function, so for a
-        /// non-null f it is 1/x and not 1/f(x).
+        /// d/dx log_b(u) = u'/(u*ln b). The x^-1 factor is built on the inner function, so for a
+        /// non-null f it is 1/f(x).
         /// </summary>
         public ISingleVariableFunction GetDeriv()
         {
             // http://www.purplemath.com/modules/specdiff3.htm
-            PowerFxn firstpart = new PowerFxn(-1.0);
+            PowerFxn firstpart = new PowerFxn(-1.0, f);
             ConstantFxn secondpart = new ConstantFxn(1.0/Math.Log(logBase));
             MultiplyFxn firstretval = new MultiplyFxn(secondpart, firstpart);
             if (f == null) return firstretval;

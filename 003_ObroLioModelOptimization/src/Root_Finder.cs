@@ -44,14 +44,13 @@ namespace ObroLio.ModelOptimization
             {
                 // Logging is opt-in: it only starts if rf_log.csv already exists beside the
                 // assembly. Any failure to open it switches logging off.
-                logfile = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().Location)) + @"\rf_log.csv";
+                logfile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().Location)), "rf_log.csv");
                 if (System.IO.File.Exists(logfile))
                 {
                     try
                     {
-                        // OpenOrCreate without truncation writes from the start of the file, so a
-                        // shorter run leaves the tail of the old content in place.
-                        System.IO.Stream logopen = new System.IO.FileStream(logfile, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.Write);
+                        // Create truncates the file, so it holds only this run's lines.
+                        System.IO.Stream logopen = new System.IO.FileStream(logfile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Write);
                         logStream = new System.IO.StreamWriter(logopen);
                     }
                     catch
@@ -94,8 +93,8 @@ namespace ObroLio.ModelOptimization
         }
         /// <summary>
         /// Every assignment counts as one iteration and is clamped into Bounds. An exception is
-        /// thrown once the count passes MaxIterations. The counter is never reset, so reusing an
-        /// instance keeps counting from where the last run stopped.
+        /// thrown once the count passes MaxIterations. The counter restarts when new Inputs are
+        /// set.
         /// </summary>
         private double root = 0.0;
         public virtual double RootEstimate
@@ -125,6 +124,7 @@ namespace ObroLio.ModelOptimization
             // Assigning this property writes a log line for each field. Changing the fields on the
             // object directly writes nothing.
             set { inputs = value;
+                noOfIters = 0;
                 WriteLog("rootInit," + noOfIters.ToString() + "," + inputs.rootInit.ToString());
                 WriteLog("rootPrev1," + noOfIters.ToString() + "," + inputs.rootPrev1.ToString());
                 WriteLog("rootPrev2," + noOfIters.ToString() + "," + inputs.rootPrev2.ToString());
