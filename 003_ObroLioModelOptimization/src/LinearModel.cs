@@ -26,9 +26,9 @@ namespace ObroLio.ModelOptimization
             this._weights = weights;
             this._vars = Vars;
             this._varNames = Array.ConvertAll<Symbol, string>(this._vars.To1DArray(), (var) => var.ToString());
-            // The symbolic function is weights times the variables; element 0 is the single
-            // product.
-            this._fxn = (((SymbolicMatrix)this._weights).Mult(_vars, TransposeOption.None))[0];
+            // The symbolic function is the variables (1 x m) times the weights (m x 1); element 0
+            // is the single product.
+            this._fxn = (_vars.Mult((SymbolicMatrix)this._weights, TransposeOption.None))[0];
             // Means and stdevs are forced to rows so ones * row broadcasts them over every sample
             // row.
             this._means = means.ToRow();
