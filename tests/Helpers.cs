@@ -6,6 +6,13 @@ namespace Tests
 {
     internal static class Check
     {
+        public static Matrix Of(double[,] values)
+        {
+            Matrix m = new Matrix(0, values.GetLength(1), 0d);
+            m.AppendRows(values);
+            return m;
+        }
+
         public static void Close(double[] expected, Matrix actual, double tolerance = 1e-6)
         {
             double[] values = (double[])actual;

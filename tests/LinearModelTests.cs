@@ -28,8 +28,7 @@ namespace Tests
         {
             LinearModel model = LinearModel.FromFile(_weights);
             Assert.Equal(Names, model.VariableNames);
-            Matrix row = new Matrix(1, 3, 0d);
-            row[0] = 1; row[1] = 12; row[2] = 95;
+            Matrix row = Check.Of(new double[,] { { 1, 12, 95 } });
             Assert.Equal(64, model.Evaluate(row, false)[0], 9);
             Assert.Equal(64, model.Substitute((SymbolicMatrix)row, false)[0].Eval(), 9);
             Assert.Equal(0.5 * 3 + 2 * 5 - 7, model.Function.Eval(Names, new double[] { 3, 5, 7 }), 9);

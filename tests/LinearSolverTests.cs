@@ -7,11 +7,7 @@ namespace Tests
     {
         private static LinearSolver Solve(double[,] A, double[] b, double[] c, ConstraintType[] constraints, VariableType[] variables = null)
         {
-            Matrix a = new Matrix(A.GetLength(0), A.GetLength(1), 0d);
-            for (int i = 0; i < A.GetLength(0); i++)
-                for (int j = 0; j < A.GetLength(1); j++)
-                    a[i, j] = A[i, j];
-            LinearSolver solver = new LinearSolver(a, b, c);
+            LinearSolver solver = new LinearSolver(Check.Of(A), b, c);
             solver.ConstraintTypes = constraints;
             if (variables != null) solver.VariableTypes = variables;
             solver.Solve();
