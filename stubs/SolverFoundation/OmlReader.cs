@@ -130,7 +130,7 @@ namespace Microsoft.SolverFoundation.Services
         private double Number()
         {
             Dictionary<string, double> value = Factor();
-            if (value.Keys.Any(k => k != "")) throw new FormatException("Expected a number.");
+            if (HasDecisions(value)) throw new FormatException("Expected a number.");
             return Constant(value);
         }
 
@@ -139,6 +139,11 @@ namespace Microsoft.SolverFoundation.Services
         {
             double c;
             return expr.TryGetValue("", out c) ? c : 0d;
+        }
+
+        private static bool HasDecisions(Dictionary<string, double> expr)
+        {
+            return expr.Keys.Any(k => k != "");
         }
 
         private static Dictionary<string, double> Combine(Dictionary<string, double> a, Dictionary<string, double> b, double scale)
@@ -167,9 +172,9 @@ namespace Microsoft.SolverFoundation.Services
             {
                 Next();
                 Dictionary<string, double> factor = Factor();
-                if (factor.Keys.Any(k => k != ""))
+                if (HasDecisions(factor))
                 {
-                    if (product.Keys.Any(k => k != "")) throw new FormatException("Only linear OML is read.");
+                    if (HasDecisions(product)) throw new FormatException("Only linear OML is read.");
                     Dictionary<string, double> swap = product;
                     product = factor;
                     factor = swap;
