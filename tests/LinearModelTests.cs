@@ -14,7 +14,7 @@ namespace Tests
         public LinearModelTests()
         {
             File.WriteAllText(_weights, "const,0.5,0,1\r\ntemp,2,10,2\n\npress,-1,100,5\ntargetvar,yield,50,4\n");
-            File.WriteAllText(_data, "# a comment\ntemp,press,other\n12,95,7\n10,100,3\n");
+            File.WriteAllText(_data, "# a comment\npress,other,temp\n95,7,12\n100,3,10\n");
         }
 
         public void Dispose()

@@ -123,10 +123,9 @@ namespace ObroLio.ModelOptimization
 
 		private void GetNames(StreamReader sr)
 		{
-			List<string> expected = new List<string>(_linModel.VariableNames);
-			string[] line = ReadLine(sr);
-			for (int i = 0; i < line.Length; i++)
-				if (expected.Contains(line[i])) _varNamesToCols.Add(line[i], i);
+			List<string> line = new List<string>(ReadLine(sr));
+			foreach (string name in _linModel.VariableNames)
+				if (line.Contains(name)) _varNamesToCols.Add(name, line.IndexOf(name));
 		}
 
 		private void GetData(StreamReader sr)
