@@ -56,6 +56,8 @@ namespace Tests
             Assert.Equal("[0,10)±0.5", b.ToString());
             Assert.Equal(9.5, b.ClosestBoundedValue(12));
             Assert.Equal(0, b.ClosestBoundedValue(-3));
+            Assert.Equal("(-10,-0]±0.5", b.Mirror().ToString());
+            Assert.Equal("[0,10)±0.5", b.ToString());
         }
     }
 }

@@ -116,10 +116,12 @@ namespace ObroLio.ModelOptimization
 		/// </summary>
 		public Bounds Mirror()
 		{
-			Bounds ret = Fix();
+			Bounds ret = Fix().Copy();
 			double upper = Upper;
 			ret.Upper = -Lower;
 			ret.Lower = -upper;
+			ret.StrictUpperBound = StrictLowerBound;
+			ret.StrictLowerBound = StrictUpperBound;
 			return ret;
 		}
 
@@ -130,9 +132,9 @@ namespace ObroLio.ModelOptimization
         {
             Fix();
             if (Math.Abs(Upper) > Math.Abs(Lower))
-                return new Bounds(-Math.Abs(Upper), -Math.Abs(Lower), StrictUpperBound, StrictLowerBound);
+                return new Bounds(-Math.Abs(Upper), -Math.Abs(Lower), StrictUpperBound, StrictLowerBound, Tolerance);
             else
-                return new Bounds(-Math.Abs(Lower), -Math.Abs(Upper), StrictLowerBound, StrictUpperBound);
+                return new Bounds(-Math.Abs(Lower), -Math.Abs(Upper), StrictLowerBound, StrictUpperBound, Tolerance);
         }
 
         /// <summary>
@@ -142,9 +144,9 @@ namespace ObroLio.ModelOptimization
         {
             Fix();
             if (Math.Abs(Upper) > Math.Abs(Lower))
-                return new Bounds(Math.Abs(Lower), Math.Abs(Upper), StrictLowerBound, StrictUpperBound);
+                return new Bounds(Math.Abs(Lower), Math.Abs(Upper), StrictLowerBound, StrictUpperBound, Tolerance);
             else
-                return new Bounds(Math.Abs(Upper), Math.Abs(Lower), StrictUpperBound, StrictLowerBound);
+                return new Bounds(Math.Abs(Upper), Math.Abs(Lower), StrictUpperBound, StrictLowerBound, Tolerance);
         }
 
 		/// <summary>
