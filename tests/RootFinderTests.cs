@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using ObroLio.ModelOptimization;
 
 namespace Tests
@@ -77,14 +78,24 @@ namespace Tests
             Assert.Equal(Math.Sqrt(2), finder.GetRoot(), 1e-3);
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void DiscardCopy(IRootFinder finder)
+        {
+            finder.Copy();
+        }
+
         [Fact]
-        public void AnExistingLogBesideTheAssemblyGetsOnlyThisRunsLines()
+        public void AnExistingLogGetsOnlyThisRunsLinesAndOutlivesADiscardedCopy()
         {
             string log = Path.Combine(Path.GetDirectoryName(typeof(RootFinderBase).Assembly.Location), "rf_log.csv");
             File.WriteAllText(log, new string('#', 10000));
             try
             {
-                new RootFinder(RootFinderMethod.Secant, Inputs(RootFinderMethod.Secant), F).GetRoot();
+                RootFinder finder = new RootFinder(RootFinderMethod.Secant, Inputs(RootFinderMethod.Secant), F);
+                DiscardCopy(finder);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                finder.GetRoot();
                 using (StreamReader reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     string text = reader.ReadToEnd();

@@ -180,6 +180,7 @@ namespace ObroLio.ModelOptimization
 			// MemberwiseClone would leave both wrappers sharing one finder; the finder's own Copy
 			// gives this copy its own.
 			RootFinder copy = (RootFinder)this.MemberwiseClone();
+			GC.SuppressFinalize(copy);
 			copy.rootFinder = this.rootFinder.Copy();
 			return copy;
 		}

@@ -178,8 +178,10 @@ namespace ObroLio.ModelOptimization
         public virtual IRootFinder Copy()
         {
             // The memberwise clone shares the log stream and the function. Bounds and Inputs are
-            // copied so the clone can iterate without disturbing the original.
+            // copied so the clone can iterate without disturbing the original. The stream stays
+            // the original's, so the clone's finalizer must not close it.
             RootFinderBase retval = (RootFinderBase)this.MemberwiseClone();
+            GC.SuppressFinalize(retval);
             retval.Bounds = this.Bounds.Copy();
             retval.Inputs = this.Inputs.Copy();
             return retval;
