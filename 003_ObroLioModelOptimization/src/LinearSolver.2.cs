@@ -143,7 +143,9 @@ namespace ObroLio.ModelOptimization
             this.xbarprev2 = null;
             this.xbarprev1 = null;
             this.xbarprev = null;
-            this.model.Reset();
+            this._lstolerance = this._defLStolerance;
+            if (this.model != null)
+                this.model.Reset();
         }
 
         private void SavePrevious()
