@@ -103,7 +103,7 @@ namespace ObroLio.ModelOptimization
 
 		private void ReadData(string DataFile)
 		{
-			StreamReader sr = new StreamReader(DataFile);
+			using StreamReader sr = new StreamReader(DataFile);
 			GetNames(sr);
 			GetData(sr);
 			sr.Close();
