@@ -16,9 +16,7 @@ namespace ModelSolver
         /// </summary>
         public static Model CreateModel(SolverContext context)
         {
-            Model model = context.CreateModel();
-
-            return model;
+            return context.CreateModel();
         }
         /// <summary>
         /// This is a simple method for loading an MPS-formatted protion

@@ -43,8 +43,8 @@ namespace ObroLio.ModelOptimization
 			{
 				ConstantFxn c = ConstantPortion;
 				if (c == null) return this;
-				else if ((object)c == f) return g;
-				else if ((object)c == g) return f;
+				else if (c == f) return g;
+				else if (c == g) return f;
 				else return null;
 			}
 		}
@@ -99,14 +99,12 @@ namespace ObroLio.ModelOptimization
 		{
 			ISingleVariableFunction nonconstant = NonConstantPortion;
 			ConstantFxn constant = ConstantPortion;
-			string fs = f.ToString();
-			string gs = g.ToString();
 			if (nonconstant == null)
 				return constant.ToString();
 			else if (constant != null && constant.val == 0)
-				return NonConstantPortion.ToString();
+				return nonconstant.ToString();
 			else
-				return fs + " + " + gs;
+				return f + " + " + g;
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace ObroLio.ModelOptimization
         Matrix xprev0 = null, xprev1 = null, xprev2 = null;
         Matrix xbar = null, xbarprev = null, xbarprev1 = null, xbarprev2 = null;
         Matrix _gradient;
-        SymbolicMath.Symbol _alpha = (SymbolicMath.Symbol)1d;
+        Symbol _alpha = 1d;
         Symbol _lsFxn, _currFxn;
         double _defLStolerance = 1E-4;
         double _lstolerance = 1E-4;
@@ -48,7 +48,6 @@ namespace ObroLio.ModelOptimization
         bool _handleEvents;
 
         bool _triedBoundarySolution = false;
-        bool _initialized;
 
         System.IO.StreamWriter _sw = null;
         System.Threading.Thread _thread = null;
@@ -224,7 +223,7 @@ namespace ObroLio.ModelOptimization
                 this.xbar = this.xprev0;
             }
             for (int i = 0; i < ret.Length; i++)
-                ret[i] = sym_a * (Symbol)xcurr[i] + ((Symbol)1d - sym_a) * (Symbol)this.xbar[i];
+                ret[i] = sym_a * xcurr[i] + (1d - sym_a) * this.xbar[i];
             return ret;
         }
 
@@ -256,7 +255,7 @@ namespace ObroLio.ModelOptimization
         #region DifferentiateFunction
         private Matrix Gradient()
         {
-            return this._gradient = (Matrix)(SymbolicMath.Symbol.Eval(SymbolicMath.Sym.Gradient(this._currFxn, this.objective.variables), this.objective.variables, (double[])this.xbar));
+            return this._gradient = Symbol.Eval(Sym.Gradient(this._currFxn, this.objective.variables), this.objective.variables, (double[])this.xbar);
         }
 
         private void DifferentiateFunction()
@@ -334,9 +333,9 @@ namespace ObroLio.ModelOptimization
                     return;
                 }
             }
-            double[] pi = (double[])((Matrix)this.objective.costs);
+            double[] pi = (double[])this.objective.costs;
             // Goal: Record the index in pi with largest magnitude, and its value.
-            double[] piAbs = (double[])(this.objective.variableMask.ElementwiseMult((Matrix)pi).Abs());
+            double[] piAbs = (double[])(this.objective.variableMask.ElementwiseMult(pi).Abs());
             int ind;
             double max = Statistics.Max(piAbs, out ind);
             line = this._tolerance + "\t" + this._iter + "\t" + this.Optimum.ToString() + "\t" + this._alpha + "\t" + ind + "\t" + max.ToString() + "\t" + this.xbar.Transpose() + "\t" + this._ConvergedComponents + "\t" + this._currFxn + "\t" + String.Join("\t", Array.ConvertAll<double, string>(pi, (elem) => elem.ToString()));
@@ -440,7 +439,7 @@ namespace ObroLio.ModelOptimization
             }
             set
             {
-                this._alpha = (Symbol)value;
+                this._alpha = value;
             }
         }
         public Symbol fxn { 

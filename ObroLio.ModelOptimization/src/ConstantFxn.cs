@@ -69,7 +69,7 @@ namespace ObroLio.ModelOptimization
 
 		public ConstantFxn Pow(double pow)
 		{
-			return new ConstantFxn((double)Math.Pow(this.val, pow));
+			return new ConstantFxn(Math.Pow(this.val, pow));
 		}
 	}
 }

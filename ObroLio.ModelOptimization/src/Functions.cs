@@ -214,18 +214,17 @@ namespace ObroLio.ModelOptimization
             // bare constant with no sum wrapped around it.
             if (a.Length == 0) return new ConstantFxn(0.0);
             AddFxn retval;
-            ConstantFxn cf = (ConstantFxn)(double)a[0];
+            ConstantFxn cf = a[0];
             if (a.Length == 1) return cf;
             // The constant term is seeded as a[0]+0 so that retval is always an AddFxn, which the
             // loop then extends.
-            ConstantFxn firstTerm = (ConstantFxn)0.0;
+            ConstantFxn firstTerm = 0.0;
             retval = new AddFxn(cf, firstTerm);
             for (int i = 1; i < a.Length; i++)
             {
-                double pw = (double)i;
-                firstTerm = (ConstantFxn)((double)a[i]);
-                if (f == null) retval = new AddFxn(retval, new MultiplyFxn(firstTerm, new PowerFxn(pw)));
-                else retval = new AddFxn(retval, new MultiplyFxn(firstTerm, new PowerFxn(pw, f[i-1])));
+                firstTerm = a[i];
+                if (f == null) retval = new AddFxn(retval, new MultiplyFxn(firstTerm, new PowerFxn(i)));
+                else retval = new AddFxn(retval, new MultiplyFxn(firstTerm, new PowerFxn(i, f[i-1])));
             }
             return retval;
         }
@@ -281,8 +280,8 @@ namespace ObroLio.ModelOptimization
         {
             if (!(xVals.Length == yVals.Length)) throw new ArgumentException("xVals and yVals need to have the same number of elements in them.");
             
-            Matrix x = (Matrix)xVals;
-            Matrix y = (Matrix)yVals;
+            Matrix x = xVals;
+            Matrix y = yVals;
             // The column of ones makes the intercept term. Each later column is the previous one
             // multiplied elementwise by x.
             Matrix cols = new Matrix(xVals.Length, 1.0);

@@ -106,7 +106,6 @@ namespace ObroLio.ModelOptimization
 			using StreamReader sr = new StreamReader(DataFile);
 			GetNames(sr);
 			GetData(sr);
-			sr.Close();
 		}
 
 		private string[] ReadLine(StreamReader sr)
