@@ -117,9 +117,8 @@ namespace ObroLio.ModelOptimization
 		public Bounds Mirror()
 		{
 			Bounds ret = Fix().Copy();
-			double upper = Upper;
 			ret.Upper = -Lower;
-			ret.Lower = -upper;
+			ret.Lower = -Upper;
 			ret.StrictUpperBound = StrictLowerBound;
 			ret.StrictLowerBound = StrictUpperBound;
 			return ret;
@@ -218,9 +217,9 @@ namespace ObroLio.ModelOptimization
 		/// </summary>
 		public override string ToString()
 		{
-			string u = (StrictLowerBound ? "(" : "[");
-			string b = (StrictUpperBound ? ")" : "]");
-			return u + Lower.ToString() + "," + Upper.ToString() + b + "±" + Tolerance.ToString();
+			string open = (StrictLowerBound ? "(" : "[");
+			string close = (StrictUpperBound ? ")" : "]");
+			return open + Lower.ToString() + "," + Upper.ToString() + close + "±" + Tolerance.ToString();
 		}
 
         /// <summary>

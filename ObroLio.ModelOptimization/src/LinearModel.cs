@@ -94,14 +94,14 @@ namespace ObroLio.ModelOptimization
             string[] lines = text.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries); // Split the CSV into the different rows
             rdr.Close();
             // Now we need to make the symbolic matrix, the weights, the means, the standard deviations
-            List<double> _weights = new List<double>(lines.Length); // There will probably never be more weights than lines in the file (unless we possibly had a row with *no* weights, in which case this is just a little too big - but no exceptions thrown)
-            List<Symbol> _vars = new List<Symbol>(lines.Length);
-            List<double> _means = new List<double>(lines.Length);
-            List<double> _stdevs = new List<double>(lines.Length);
+            List<double> weights = new List<double>(lines.Length); // There will probably never be more weights than lines in the file (unless we possibly had a row with *no* weights, in which case this is just a little too big - but no exceptions thrown)
+            List<Symbol> vars = new List<Symbol>(lines.Length);
+            List<double> means = new List<double>(lines.Length);
+            List<double> stdevs = new List<double>(lines.Length);
 
-            List<Symbol> _tvars = new List<Symbol>(1);
-            List<double> _tme = new List<double>(1);
-            List<double> _tse = new List<double>(1);
+            List<Symbol> targetVars = new List<Symbol>(1);
+            List<double> targetMeans = new List<double>(1);
+            List<double> targetStdevs = new List<double>(1);
 
             char[] delimiter = new char[] { ',' };
             
@@ -116,21 +116,19 @@ namespace ObroLio.ModelOptimization
                 if (lines[i].ToLower().StartsWith("targetvar"))
                 {
                     // It's the target explanatory variable's info
-                    Symbol _tvar;
-                    _tvars.Add(_tvar = (Symbol)(vals[1].Trim()));
-                    _tme.Add(Convert.ToDouble(vals[2].Trim()));
-                    _tse.Add(Convert.ToDouble(vals[3].Trim()));
+                    targetVars.Add((Symbol)(vals[1].Trim()));
+                    targetMeans.Add(Convert.ToDouble(vals[2].Trim()));
+                    targetStdevs.Add(Convert.ToDouble(vals[3].Trim()));
                 }
                 else
                 {
-                    Symbol _var;
-                    _vars.Add(_var = (Symbol)(vals[0].Trim()));
-                    _weights.Add(Convert.ToDouble(vals[1].Trim()));
-                    _means.Add(Convert.ToDouble(vals[2].Trim()));
-                    _stdevs.Add(Convert.ToDouble(vals[3].Trim()));
+                    vars.Add((Symbol)(vals[0].Trim()));
+                    weights.Add(Convert.ToDouble(vals[1].Trim()));
+                    means.Add(Convert.ToDouble(vals[2].Trim()));
+                    stdevs.Add(Convert.ToDouble(vals[3].Trim()));
                 }
             }
-            return new LinearModel((Matrix)_weights.ToArray(), (SymbolicMatrix)_vars.ToArray(), (Matrix)_means.ToArray(), (Matrix)_stdevs.ToArray(), (SymbolicMatrix)_tvars.ToArray(), (Matrix)_tme.ToArray(), (Matrix)_tse.ToArray());
+            return new LinearModel(weights.ToArray(), (SymbolicMatrix)vars.ToArray(), means.ToArray(), stdevs.ToArray(), (SymbolicMatrix)targetVars.ToArray(), targetMeans.ToArray(), targetStdevs.ToArray());
         }
     }
 }
